@@ -36,6 +36,18 @@ namespace Galbevio.Benchmark
         public const int LOADTYPE_SHOWRESULT = 0x00000400;
         public const int LOADTYPE_ALL = 0x0000007F;
 
+        [System.Flags]
+        public enum LoadTypes
+        {
+            COASTLINE = LOADTYPE_COASTLINE,
+            TERRACOTTA = LOADTYPE_TERRACOTTA,
+            TEST_FISHEYE = LOADTYPE_FISHEYE,
+            TEST_BLUR = LOADTYPE_BLUR,
+            IMAGE_PROCESSING = TEST_FISHEYE | TEST_BLUR,
+            NEED_RESULT = LOADTYPE_SHOWRESULT,
+            SESSION_TWO = 0x00000800,
+        }
+
         public static int LoadType = LOADTYPE_FISHEYE;
 
         /// <summary>

@@ -1,0 +1,8 @@
+namespace Benchmark.Models
+{
+	public enum BenchmarkType
+	{
+		ONSCREEN,
+		OFFSCREEN
+	}
+}
