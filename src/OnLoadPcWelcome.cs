@@ -27,8 +27,8 @@ public class OnLoadPcWelcome : MonoBehaviour {
 
 		// Stores the resolution from before the forced 1920x1080 switch below, so the order of
 		// these two steps matters.
-		PlayerPrefs.SetInt("ScreenWidth",Screen.width);
-		PlayerPrefs.SetInt("ScreenHeight",Screen.height);
+		PlayerPrefs.SetInt("scree_width",Screen.width);
+		PlayerPrefs.SetInt("scree_height",Screen.height);
 
 		PlayerPrefs.Save();
 		Screen.SetResolution (FIXED_SCREEN_WIDTH, FIXED_SCREEN_HEIGHT, true);
@@ -80,8 +80,6 @@ public class OnLoadPcWelcome : MonoBehaviour {
 	{
 		Application.targetFrameRate = 0;
 		Screen.sleepTimeout = SleepTimeout.SystemSetting;
-		// These keys differ from the "ScreenWidth"/"ScreenHeight" keys written in Start, so unless
-		// something else stores them the default of 0 is passed to SetResolution.
 		int w = PlayerPrefs.GetInt ("scree_width",0);
 		int h = PlayerPrefs.GetInt ("scree_height",0);
 		Screen.SetResolution(w, h, true);

@@ -31,8 +31,8 @@ public class OnLoadWelcome : MonoBehaviour {
 		DebugLog.enable (false);
 		// These run again in Start, so the width, height and resolution are written twice at
 		// startup.
-		PlayerPrefs.SetInt ("ScreenWidth",Screen.width);
-		PlayerPrefs.SetInt ("ScreenHeight",Screen.height);
+		PlayerPrefs.SetInt ("scree_width",Screen.width);
+		PlayerPrefs.SetInt ("scree_height",Screen.height);
 
 		PlayerPrefs.Save();
 		Screen.SetResolution (FIXED_SCREEN_WIDTH, FIXED_SCREEN_HEIGHT, true);
@@ -48,8 +48,8 @@ public class OnLoadWelcome : MonoBehaviour {
 	{
 		DebugLog.log ("#-#### OnLoadWelcome ");
 
-		PlayerPrefs.SetInt("ScreenWidth",Screen.width);
-		PlayerPrefs.SetInt("ScreenHeight",Screen.height);
+		PlayerPrefs.SetInt("scree_width",Screen.width);
+		PlayerPrefs.SetInt("scree_height",Screen.height);
 
 		PlayerPrefs.Save();
 		Screen.SetResolution (FIXED_SCREEN_WIDTH, FIXED_SCREEN_HEIGHT, true);
@@ -154,6 +154,7 @@ public class OnLoadWelcome : MonoBehaviour {
 		// Dictionary.Add throws if a "Refinery" entry already exists, so a second call in the same
 		// run fails.
 		BenchmarkProfiler.Items.Add (scene, item);
+		ShowResult ();
 	}
 
 	void ShowResult()
