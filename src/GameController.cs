@@ -161,6 +161,7 @@ public class GameController: MonoBehaviour {
         UnityEngine.Debug.Log("Start");
         mainCamera = Camera.main;
         renderPath = mainCamera.actualRenderingPath;
+        item.renderingPath = renderPath;
         sceneName = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
         step = TestingStep.OnScreenStarting;
@@ -503,6 +504,7 @@ public class GameController: MonoBehaviour {
             // logged as errors.
             DoMethods(scripts, "FixedUpdate");
             DoMethods(scripts, "Update");
+            DoNavMeshMove();
 
 			// Animation and particles are sampled at most once per 0.033 of simulated time. With
 			// the fixed 1/60 tick, that is about every other frame.
@@ -572,6 +574,7 @@ public class GameController: MonoBehaviour {
         item.offScreenDuration = (int)profiler.GetElapsedTime();
 
         int score = Evaluate();
+        SaveScore(score);
 
 
         DebugLog.log("Coastline original score : " + score.ToString());
@@ -981,7 +984,6 @@ public class GameController: MonoBehaviour {
 		Application.targetFrameRate = 9999;
         Screen.sleepTimeout = UnityEngine.SleepTimeout.SystemSetting;
 
-        // Missing keys return 0, so the resolution request can be 0x0.
         int width =   PlayerPrefs.GetInt("scree_width");
         int height = PlayerPrefs.GetInt("scree_height");
 
