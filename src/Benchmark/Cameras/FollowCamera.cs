@@ -88,11 +88,16 @@ namespace Benchmark.Cameras
 
 		public void OverrideFollowOffset()
         {
+			// Where the camera stands now, in the target's space, so following keeps it there.
+			FollowOffset = Quaternion.Inverse(Target.rotation) * (transform.position - Target.position);
         }
 
 
 		public void OverrideLookOffset()
 		{
+			// The point the camera looks at now, at the target's distance, in the target's space.
+			Vector3 lookPoint = transform.position + transform.forward * Vector3.Distance(transform.position, Target.position);
+			LookOffset = Quaternion.Inverse(Target.rotation) * (lookPoint - Target.position);
 		}
 
 		public void Reset()
