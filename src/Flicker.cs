@@ -20,6 +20,7 @@ public class Flicker : MonoBehaviour {
 	}
 
 	public void StopFlicker () {
-		DOTween.Kill (this);
+		DOTween.Kill (transform);
+		DOTween.Kill (light);
 	}
 }

@@ -15,6 +15,7 @@ public class SplinePathManager : MonoBehaviour {
 	}
 
 	public void UpdateSplinePath (int pathIndex) {
+		this.pathIndex = pathIndex;
 		splineScript.Path = splinePaths [pathIndex];
 	}
 }
