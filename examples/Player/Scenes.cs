@@ -99,6 +99,7 @@ namespace Player
             GameObject mainCamera = new GameObject("Main Camera", typeof(Camera), typeof(GlobalFog), typeof(MobileDOF),
                 typeof(Antialiasing), typeof(SSAOPro), typeof(BloomOptimized), typeof(SunShafts));
             mainCamera.tag = "MainCamera";
+            mainCamera.GetComponent<Camera>().renderingPath = RenderingPath.DeferredShading;
             mainCamera.transform.position = new Vector3(0, 3, -6);
             FollowCamera follow = mainCamera.AddComponent<FollowCamera>();
             follow.Target = target.transform;
@@ -122,7 +123,7 @@ namespace Player
             if (name == "Marooned")
             {
                 for (int i = 0; i < ParticleSystems.Length; i++)
-                    new GameObject(ParticleSystems[i], typeof(ParticleSystem)).transform.position = new Vector3(i - 2, 1, 8);
+                    new GameObject(ParticleSystems[i], typeof(ParticleSystem)).transform.position = new Vector3(1 + i * 0.75f, 1, 4);
                 NavMeshAgent bot = new GameObject("Bot", typeof(NavMeshAgent)).GetComponent<NavMeshAgent>();
                 bot.transform.position = new Vector3(-3, 0, 6);
                 bot.destination = new Vector3(3, 0, 12);
