@@ -117,7 +117,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Transform _parent;
         private readonly List<Transform> children = new List<Transform>();
@@ -172,8 +172,6 @@ namespace UnityEngine
         public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
 
         internal IEnumerable<Transform> Self() => new[] { this }.Concat(children.SelectMany(c => c.Self()));
-
-        public IEnumerator GetEnumerator() => children.GetEnumerator();
     }
 
     public class RectTransform : Transform

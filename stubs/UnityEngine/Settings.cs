@@ -20,7 +20,6 @@ namespace UnityEngine
     {
         public static int width = 1024;
         public static int height = 768;
-        public static bool fullScreen;
         public static int sleepTimeout = SleepTimeout.SystemSetting;
 
         /// <summary>The display's own resolution, whatever the window's.</summary>
@@ -30,7 +29,6 @@ namespace UnityEngine
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
     }
 
