@@ -97,8 +97,8 @@ namespace UnityEngine
             }
         }
 
-        internal static IEnumerable<T> Live<T>() =>
-            objects.Where(o => !o.destroyed).SelectMany(o => o.components.OfType<T>());
+        /// <summary>The active scene's components; unloading takes destroyed objects out of the scene.</summary>
+        internal static IEnumerable<T> Live<T>() => objects.SelectMany(o => o.components.OfType<T>());
 
         internal static bool IsPressed(KeyCode key) => pressed.Contains(key);
 
@@ -128,13 +128,9 @@ namespace UnityEngine
 
         private static void Unload()
         {
-            foreach (GameObject o in objects.ToArray())
-                foreach (MonoBehaviour mb in o.components.OfType<MonoBehaviour>()) Call(mb, "OnDestroy");
-            foreach (GameObject o in objects)
-            {
-                o.destroyed = true;
-                foreach (Component c in o.components) c.destroyed = true;
-            }
+            Component[] components = Live<Component>().ToArray();
+            foreach (MonoBehaviour mb in components.OfType<MonoBehaviour>()) Call(mb, "OnDestroy");
+            foreach (Component c in components) c.destroyed = true;
             objects.Clear();
             coroutines.Clear();
         }

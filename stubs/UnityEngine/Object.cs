@@ -52,7 +52,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
-        public static GameObject Find(string name) => Engine.objects.FirstOrDefault(o => !o.destroyed && o.name == name);
+        public static GameObject Find(string name) => Engine.objects.FirstOrDefault(o => o.name == name);
 
         /// <summary>Calls the method of that name on every MonoBehaviour of this object.</summary>
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
@@ -95,7 +95,7 @@ namespace UnityEngine
 
         internal bool awoken, started;
 
-        public bool isActiveAndEnabled => _enabled && !destroyed && !gameObject.destroyed;
+        public bool isActiveAndEnabled => _enabled && !destroyed;
     }
 
     public sealed class Coroutine
