@@ -59,7 +59,9 @@ namespace Benchmark.Tests
             Assert.Equal((int)(score * 7.159689 + 0.5), item.score);
             Assert.True(item.onScreenFrames > 0 && item.onScreenFPS > 0 && item.offScreenFrames > 0);
             Assert.True(NTime.isManualTick);
-            Assert.Equal(item.offScreenFrames / 60f, NTime.time, 0.05f);
+            float manualClock = 0f;
+            for (int i = 0; i < item.offScreenFrames; i++) manualClock += 1.0f / 60f;
+            Assert.Equal(manualClock, NTime.time);
             Assert.Contains(Player.Scenes.ParticleSystems, n => Find<ParticleSystem>(n).time > 0);
             Assert.True(Vector3.Distance(bot.transform.position, bot.destination) < 0.01f);
             Assert.Same(GameObject.Find("Camera Path Low").GetComponent<BezierSpline>(), Find<SplinePawn>("Camera Target").Path);
