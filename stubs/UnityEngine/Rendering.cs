@@ -31,17 +31,16 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public virtual int width { get; }
-        public virtual int height { get; }
+        protected Texture(int width, int height) { this.width = width; this.height = height; }
+
+        public int width { get; }
+        public int height { get; }
     }
 
     /// <summary>A blank placeholder of the given size.</summary>
     public sealed class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-
-        public override int width { get; }
-        public override int height { get; }
+        public Texture2D(int width, int height) : base(width, height) { }
     }
 
     public enum RenderTextureFormat { ARGB32, ARGBFloat }
@@ -54,14 +53,7 @@ namespace UnityEngine
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default) { }
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
-        {
-            this.width = width;
-            this.height = height;
-        }
-
-        public override int width { get; }
-        public override int height { get; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : base(width, height) { }
 
         private int[] pixels;
 
