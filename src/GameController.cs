@@ -183,9 +183,8 @@ public class GameController: MonoBehaviour {
 			if (!dictTypeMethod.ContainsKey(type)) {
 				Dictionary<string, MethodInfo> infos = new Dictionary<string, MethodInfo> ();
 				infos.Add ("FixedUpdate", type.GetMethod("FixedUpdate", BINDING_FLAGS));
-				// Update is looked up as a public method with no parameters, unlike the other two,
-				// which use the wider binding flags.
-				infos.Add ("Update", type.GetMethod("Update", new Type[0]));
+				// Update is looked up with no parameters, with the same binding flags as the other two.
+				infos.Add ("Update", type.GetMethod("Update", BINDING_FLAGS, null, new Type[0], null));
 				infos.Add ("LateUpdate", type.GetMethod("LateUpdate", BINDING_FLAGS));
 				dictTypeMethod.Add (type, infos);
 			}

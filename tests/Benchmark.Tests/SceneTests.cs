@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Benchmark.Splines;
 using Galbevio.Benchmark;
 using UnityEngine;
@@ -13,6 +14,19 @@ namespace Benchmark.Tests
 {
     public class SceneTests : PlayerTest
     {
+        /// <summary>A scene script whose Update is private, as most are.</summary>
+        private sealed class Probe : MonoBehaviour
+        {
+            private int frame = -1;
+            public bool updatedTwiceInAFrame;
+
+            private void Update()
+            {
+                updatedTwiceInAFrame |= Time.frameCount == frame;
+                frame = Time.frameCount;
+            }
+        }
+
         [Fact]
         public void StartFromWelcomeRunsCoastlineThenTheImageTestsAndQuits()
         {
@@ -43,6 +57,12 @@ namespace Benchmark.Tests
         public void MaroonedRunsOffScreenOnTheManualClockAndScoresWithTheMultipliers()
         {
             Player.Scenes.CameraPathSeconds = 4f;
+            MethodInfo scene3D = typeof(Player.Scenes).GetMethod("Scene3D", BindingFlags.NonPublic | BindingFlags.Static);
+            Engine.AddScene("Marooned", () =>
+            {
+                scene3D.Invoke(null, new object[] { "Marooned" });
+                new GameObject("Probe").AddComponent<Probe>();
+            });
             PlayerPrefs.SetInt("scree_width", 800);
             PlayerPrefs.SetInt("scree_height", 600);
             Load("Marooned");
@@ -62,6 +82,7 @@ namespace Benchmark.Tests
             float manualClock = 0f;
             for (int i = 0; i < item.offScreenFrames; i++) manualClock += 1.0f / 60f;
             Assert.Equal(manualClock, NTime.time);
+            Assert.True(Find<Probe>("Probe").updatedTwiceInAFrame);
             Assert.Contains(Player.Scenes.ParticleSystems, n => Find<ParticleSystem>(n).time > 0);
             Assert.True(Vector3.Distance(bot.transform.position, bot.destination) < 0.01f);
             Assert.Same(GameObject.Find("Camera Path Low").GetComponent<BezierSpline>(), Find<SplinePawn>("Camera Target").Path);
