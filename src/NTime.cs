@@ -35,9 +35,7 @@ public sealed class NTime
 	/// </summary>
 	public static void Reset()
 	{
-		// Clears the manual flag first, so the getters go back to Unity's clocks until a caller
-		// sets isManualTick again; the stored values still restart at zero.
-		isManualTick = false;
+		// The manual flag is kept, so a manual clock reads zero at once and restarts from there.
 		time = 0;
 		timeSinceLevelLoad = 0;
 		frameCount = 0;

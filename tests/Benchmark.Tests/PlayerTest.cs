@@ -33,6 +33,7 @@ namespace Benchmark.Tests
             BenchmarkProfiler.Items.Clear();
             BenchmarkProfiler.fishEyeScore = BenchmarkProfiler.blurScore = 0;
             NTime.Reset();
+            NTime.isManualTick = false;
             Screen.SetResolution(1024, 768, false);
             Application.targetFrameRate = -1;
             QualitySettings.SetQualityLevel(3, false);

@@ -95,7 +95,7 @@ namespace Benchmark.Tests
         }
 
         [Fact]
-        public void ManualClockAccumulatesTicksAndResetReturnsToTheEngineClock()
+        public void ManualClockAccumulatesTicksAndResetRestartsItAtZero()
         {
             NTime.isManualTick = true;
             for (int i = 0; i < 60; i++) NTime.ManualTick(1f / 60);
@@ -105,9 +105,10 @@ namespace Benchmark.Tests
 
             Engine.Frame();
             NTime.Reset();
-            Assert.False(NTime.isManualTick);
-            Assert.Equal(Time.time, NTime.time);
-            Assert.Equal(1, NTime.frameCount);
+            Assert.Equal(0f, NTime.time);
+            Assert.Equal(0, NTime.frameCount);
+            NTime.ManualTick(1f / 60);
+            Assert.Equal(1f / 60, NTime.time);
         }
 
         [Fact]
