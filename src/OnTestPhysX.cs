@@ -31,9 +31,9 @@ public class OnTestPhysX : MonoBehaviour {
 
 	void Awake()
 	{
-		// A low target rate keeps frames rare, so the effect loops get more time between frame
-		// waits.
-		Application.targetFrameRate = 10;
+		// No frame cap, as in the 3D scenes, so a frame wait costs what the frame costs and the
+		// effect loops measure the effects rather than the cap.
+		Application.targetFrameRate = 9999;
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 	}
 

@@ -61,9 +61,9 @@ namespace Player
             OnTestPhysX test = new GameObject("PhysX").AddComponent<OnTestPhysX>();
             test.fishEyeShader = new ComputeShader();
             test.blurShader = new ComputeShader();
-            test.fishEyeTexture = new Texture2D(512, 512);
-            test.blurTexture = new Texture2D(512, 512);
-            test.resultRT = new RenderTexture(512, 512, 0);
+            test.fishEyeTexture = new Texture2D(1920, 1080);
+            test.blurTexture = new Texture2D(1920, 1080);
+            test.resultRT = new RenderTexture(1920, 1080, 0);
             test.fishEyeFallbackMaterial = new Material();
             test.blurFallbackMaterial = new Material();
             UI("Test Name", typeof(Text));

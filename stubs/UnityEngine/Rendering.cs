@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's rendering types (Camera, textures, compute shaders, materials,
 // Graphics, GL, renderers, meshes, lights). No renderer is rebuilt: every draw call draws nothing,
-// and Camera.Render only clears its target's pixels, as a camera with nothing in view does.
+// and Camera.Render and Graphics.Blit only clear their target's pixels, as a camera with nothing
+// in view does.
 // What scripts store in them (texture offsets, UVs, intensities) is kept as plain state.
 using System;
 using System.Collections.Generic;
@@ -67,12 +68,21 @@ namespace UnityEngine
         public void Release() => pixels = null;
         public void DiscardContents() { }
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
+        private static readonly List<RenderTexture> pool = new List<RenderTexture>();
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) =>
-            new RenderTexture(width, height, depthBuffer, format, readWrite);
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) =>
+            GetTemporary(width, height, depthBuffer, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default);
 
-        public static void ReleaseTemporary(RenderTexture temp) { }
+        /// <summary>A released texture of that size from the pool, else a new one.</summary>
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+        {
+            RenderTexture temp = pool.Find(t => t.width == width && t.height == height);
+            if (temp == null) return new RenderTexture(width, height, depthBuffer, format, readWrite);
+            pool.Remove(temp);
+            return temp;
+        }
+
+        public static void ReleaseTemporary(RenderTexture temp) => pool.Add(temp);
     }
 
     public sealed class ComputeShader : Object
@@ -110,8 +120,8 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
+        public static void Blit(Texture source, RenderTexture dest) => dest?.Clear();
+        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) => dest?.Clear();
         public static void SetRenderTarget(RenderTexture rt) { }
         public static void DrawTexture(Rect screenRect, Texture texture) { }
     }

@@ -102,6 +102,8 @@ namespace Benchmark.Tests
             RunUntil(() => false, 30);
 
             Assert.Equal(0, BenchmarkProfiler.fishEyeScore);
+            // Above the 100 runs a second that ten-run intervals allow at ten frames a second.
+            Assert.True(BenchmarkProfiler.blurScore > 100000);
             Assert.Equal(BenchmarkProfiler.blurScore, Slot(2));
             Assert.Equal(new byte[8], File.ReadAllBytes(Path.Combine(DataFolder, "galbevio.dat")).Skip(18).Take(8).ToArray());
             Assert.Equal("Image Blur", Find<Text>("Test Name").text);
