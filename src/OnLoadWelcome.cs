@@ -12,6 +12,7 @@ public class OnLoadWelcome : MonoBehaviour {
 	private const int FIXED_SCREEN_HEIGHT = 1080;
 
 	private string nextSceneName;
+	private bool loading;
 
 	private void DeleteScoreFile()
 	{
@@ -57,7 +58,7 @@ public class OnLoadWelcome : MonoBehaviour {
 		SceneSettings.LoadType = (int)(SceneSettings.LoadTypes.COASTLINE | SceneSettings.LoadTypes.TERRACOTTA | SceneSettings.LoadTypes.IMAGE_PROCESSING | SceneSettings.LoadTypes.SESSION_TWO);
 		nextSceneName = SceneSettings.GetNextSceneName ();
 		// Start launches two more load coroutines for the same scene, on top of the one from
-		// Awake.
+		// Awake; only the first of them loads it.
 		StartCoroutine (LoadScene ());
 
 		StartCoroutine (LoadScene ());
@@ -65,11 +66,12 @@ public class OnLoadWelcome : MonoBehaviour {
 
 	System.Collections.IEnumerator LoadScene ()
 	{
-		if (nextSceneName == null)
+		if (nextSceneName == null || loading)
 		{
 			yield return null;
 		} else
 		{
+			loading = true;
 			AsyncOperation async = SceneManager.LoadSceneAsync (nextSceneName);
 			yield return async;
 		}
@@ -133,12 +135,13 @@ public class OnLoadWelcome : MonoBehaviour {
 		try
 		{
 			// An empty or malformed field makes Parse throw, and the catch then sets all three
-			// values to zero.
-			float scoreFloat = float.Parse (score);
+			// values to zero. The numbers use a dot whatever the device's locale, as commas part
+			// the fields.
+			float scoreFloat = float.Parse (score, System.Globalization.CultureInfo.InvariantCulture);
 			// The fractional part of the score is dropped.
 			item.score = (int)scoreFloat;
-			item.onScreenFPS = float.Parse (fpsOnScreen);
-			item.offScreenFPS = float.Parse (fpsOffScreen);
+			item.onScreenFPS = float.Parse (fpsOnScreen, System.Globalization.CultureInfo.InvariantCulture);
+			item.offScreenFPS = float.Parse (fpsOffScreen, System.Globalization.CultureInfo.InvariantCulture);
 			DebugLog.log ("refinery score = " + item.score);
 			DebugLog.log ("refinery onScreenFPS = " + item.onScreenFPS);
 			DebugLog.log ("refinery offScreenFPS = " + item.offScreenFPS);

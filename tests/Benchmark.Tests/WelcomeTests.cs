@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Galbevio.Benchmark;
 using UnityEngine;
@@ -65,10 +66,27 @@ namespace Benchmark.Tests
             Player.Program.Input("GetRefineryResult 1200.5");
             Assert.Equal(0, BenchmarkProfiler.Items["Refinery"].score);
 
+            BenchmarkProfiler.Items.Clear();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Player.Program.Input("GetRefineryResult 1200.5,60.2,45.1");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(1200, BenchmarkProfiler.Items["Refinery"].score);
+            Assert.Equal(45.1f, BenchmarkProfiler.Items["Refinery"].offScreenFPS);
+
             Player.Program.Input("OnClickStart");
             Assert.False(Find<Button>("ButtonStart").interactable);
             Engine.Frame();
             Assert.Equal("LoadingCoastline", ActiveScene);
+            OnLoadScene loading = Find<OnLoadScene>("LoadingCoastline");
+            Engine.Frame();
+            Assert.Same(loading, Find<OnLoadScene>("LoadingCoastline"));
         }
 
         [Fact]
