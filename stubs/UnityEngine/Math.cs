@@ -60,20 +60,6 @@ namespace UnityEngine
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
-        /// <summary>Turns the direction of a towards b and moves its length linearly.</summary>
-        public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            float ma = a.magnitude, mb = b.magnitude;
-            if (ma < 1e-5f || mb < 1e-5f) return Lerp(a, b, t);
-            Vector3 na = a / ma, nb = b / mb;
-            float angle = (float)Math.Acos(Math.Clamp(Dot(na, nb), -1f, 1f));
-            if (angle < 1e-4f) return Lerp(a, b, t);
-            float sin = (float)Math.Sin(angle);
-            Vector3 dir = na * (float)(Math.Sin((1 - t) * angle) / sin) + nb * (float)(Math.Sin(t * angle) / sin);
-            return dir * (ma + (mb - ma) * t);
-        }
-
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 

@@ -66,7 +66,7 @@ namespace Benchmark.Cameras
 				// The interpolation factor is deltaTime times smoothing, so the camera closes a
 				// fraction of the gap each frame. A factor of 1 or more snaps straight to the
 				// goal.
-				transform.position = Vector3.Slerp(transform.position, FollowPosition, Time.deltaTime * FollowSmoothing);
+				transform.position = Vector3.Lerp(transform.position, FollowPosition, Time.deltaTime * FollowSmoothing);
 
 				Debug.DrawLine(transform.position, FollowPosition, Color.red);
 			}
