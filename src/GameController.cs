@@ -340,9 +340,9 @@ public class GameController: MonoBehaviour {
 		Encoding encoding = Encoding.UTF8;
 		byte[] buffer = encoding.GetBytes(log);
 
+        FileStream fs = null;
         try
         {
-        FileStream fs;
 		if(File.Exists("./log.txt"))
         {
 			fs = new FileStream("./log.txt", FileMode.Append, FileAccess.Write);
@@ -361,6 +361,7 @@ public class GameController: MonoBehaviour {
         }
         catch(IOException e)
         {
+            if (fs != null) fs.Close();
             return;
         }
         return;
@@ -430,9 +431,10 @@ public class GameController: MonoBehaviour {
 		_tokenCount = BitConverter.GetBytes(_count);
 		_dateTime=BitConverter.GetBytes(ConvertDateTimeToLong(DateTime.Now));
 		_tokenScore=BitConverter.GetBytes(_score);	
+		FileStream fs = null;
 		try
 		{
-			FileStream fs=new FileStream(_path_name, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+			fs=new FileStream(_path_name, FileMode.OpenOrCreate, FileAccess.ReadWrite);
 			// The existing 34 bytes are read first, so the slots of other indexes keep their
 			// values when the record is rewritten.
 			fs.Read(_token, 0, 34);
@@ -472,6 +474,7 @@ public class GameController: MonoBehaviour {
 		}
 		catch (IOException e)
 		{
+			if (fs != null) fs.Close();
 			return false;
 		}
 

@@ -76,6 +76,7 @@ public class OnTestPhysX : MonoBehaviour {
 		}
 		catch(IOException e)
 		{
+			if (fs != null) fs.Close();
 			return ;
 		}
 	}
@@ -188,6 +189,7 @@ public class OnTestPhysX : MonoBehaviour {
 		}
 		catch(IOException e)
 		{
+			if (fs != null) fs.Close();
 			return false;
 		}
 		return true;
