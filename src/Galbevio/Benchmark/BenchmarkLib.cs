@@ -63,7 +63,7 @@ namespace Galbevio.Benchmark
 
         /// <summary>
         /// Path strings go out as unmanaged copies from StringToHGlobalAuto. FreeHGlobal sits
-        /// inside the try, so if the native call throws, the buffer is not freed.
+        /// after the try, so the buffer is freed even if the native call throws.
         /// </summary>
         public static int Benchmark(int type, String path)
         {
@@ -72,9 +72,9 @@ namespace Galbevio.Benchmark
             try
             {
                 speed = galbevio_benchmark(type, buf);
-                Marshal.FreeHGlobal(buf);
             }
             catch { }
+            Marshal.FreeHGlobal(buf);
 
             return speed;
         }
@@ -90,12 +90,12 @@ namespace Galbevio.Benchmark
             try
             {
                 IntPtr data = galbevio_getData(path);
-                Marshal.FreeHGlobal(path);
 
                 val = Marshal.PtrToStringAuto(data);
                 galbevio_freeData(data);
             }
             catch { }
+            Marshal.FreeHGlobal(path);
 
             return val;
         }
@@ -107,12 +107,12 @@ namespace Galbevio.Benchmark
             try
             {
                 IntPtr data = galbevio_loadData(path);
-                Marshal.FreeHGlobal(path);
 
                 val = Marshal.PtrToStringAuto(data);
                 galbevio_freeData(data);
             }
             catch { }
+            Marshal.FreeHGlobal(path);
 
             return val;
         }
@@ -159,9 +159,9 @@ namespace Galbevio.Benchmark
             try
             {
                 val = galbevio_loadScores(path);
-                Marshal.FreeHGlobal(path);
             }
             catch { }
+            Marshal.FreeHGlobal(path);
 
             return val;
         }
@@ -199,9 +199,9 @@ namespace Galbevio.Benchmark
             try
             {
                 galbevio_writeScores(path);
-                Marshal.FreeHGlobal(path);
             }
             catch { }
+            Marshal.FreeHGlobal(path);
         }
 
         public static int IsLowMemory()
