@@ -81,7 +81,7 @@ public class GameController: MonoBehaviour {
     private int onScreenStartTime = 0;
     private float accum = 0f;
 
-    private float tess = (float)16;
+    private float tess = 16f;
 
     //For set quality level
     private int newQualityLevel = -1;
@@ -124,8 +124,6 @@ public class GameController: MonoBehaviour {
 
     void Awake() 
     {
-		string[] args = System.Environment.GetCommandLineArgs ();
-
         // This is applied only if a quality level with this exact name exists; otherwise the
         // current level stays.
         string levelString = "Ultra";
@@ -337,9 +335,6 @@ public class GameController: MonoBehaviour {
 
 	private void WriteLog(string log)
 	{
-		Encoding encoding = Encoding.UTF8;
-		byte[] buffer = encoding.GetBytes(log);
-
         FileStream fs = null;
         try
         {
@@ -354,7 +349,6 @@ public class GameController: MonoBehaviour {
 
 		StreamWriter sw = new StreamWriter (fs);
 		
- 		// The buffer built above is never used; the string is written as text.
  		sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + "   ---   " + log);
 		sw.Close ();
 		fs.Close ();
@@ -541,7 +535,7 @@ public class GameController: MonoBehaviour {
             }
             // The rectangle wraps on a 5x5 grid: tile 7 lands in column 2, row 1, and tile 25
             // wraps back to cell 0, painting over earlier tiles without a clear.
-            Graphics.DrawTexture(new Rect(tileWidth * (tileIndex % 5), tileHeight * ((tileIndex / 5) % 5), tileWidth, tileHeight), targetRT);
+            Graphics.DrawTexture(new Rect(tileWidth * (tileIndex % TILES_PER_ROW), tileHeight * ((tileIndex / TILES_PER_ROW) % TILES_PER_COL), tileWidth, tileHeight), targetRT);
             UnityEngine.Debug.Log(String.Format("Screen1 :{0} {1}",tileWidth,tileHeight));
             targetRT.DiscardContents();
             Graphics.SetRenderTarget(null);
@@ -943,21 +937,16 @@ public class GameController: MonoBehaviour {
         // The final scaling rounds to the nearest integer: 100 fps gives 100000 * 7.159689 =
         // 715968.9, which becomes 715969.
         int currentScore = (int)(score * 7.159689 + 0.5);
-        string output = string.Format("Frame Count:" + profiler.GetFrameCount() + 
-            ", Elasped Time:" + (profiler.GetElapsedTime() / 1000.0f).ToString("F") + ", FPS:" + fps.ToString("F"), new object[0]) +
-            string.Format(", Coastline original score : " + currentScore.ToString(), new object[0]);
 
         return currentScore;
     }
 
     private void SaveScore(int score) 
     {
-        string command = UnityEngine.Application.persistentDataPath + "/unity.data";
-        BenchmarkTest.TestingItem titles = BenchmarkTest.TestingItem.TESTING_COASTLINE;
-        int num = 2;
+        string scoreFile = UnityEngine.Application.persistentDataPath + "/unity.data";
 
-        BenchmarkTest.Instance.UpdateScore(titles, command, score);
-        BenchmarkLib.SaveData(command + num.ToString(), BenchmarkProfiler.Serialize(item));
+        BenchmarkTest.Instance.UpdateScore(BenchmarkTest.TestingItem.TESTING_COASTLINE, scoreFile, score);
+        BenchmarkLib.SaveData(scoreFile + "2", BenchmarkProfiler.Serialize(item));
         item.score = score;
     }
 
