@@ -53,9 +53,6 @@ public class OnTestPhysX : MonoBehaviour {
 
 	void WriteLog(string log)
 	{
-		Encoding ec = Encoding.UTF8;
-		ec.GetBytes (log);
-
 		FileStream fs = null;
 		try
 		{
@@ -121,8 +118,7 @@ public class OnTestPhysX : MonoBehaviour {
 			return "./galbevio3d_bench_Data";
 		}
 		path = path + "/com.galbevio.benchmark";
-		bool flesExists = Directory.Exists(path);
-		if (flesExists)
+		if (Directory.Exists(path))
 		{
 			return path;
 		}
@@ -136,9 +132,7 @@ public class OnTestPhysX : MonoBehaviour {
 		byte[] buff = new byte[10+6*4] ;  // 新建一个byte数组大小为10+6*4=34bytes
 		byte[] tmp_count = System.BitConverter.GetBytes (_count); //_count占2bytes，将int类型_count转换为byte数组放入tmp_count中
 
-		long tamp = ConvertDateTimeToLong(System.DateTime.Now);
-
-		byte[]  tmp_timestamp = System.BitConverter.GetBytes (tamp);  //long类型占8bytes，将long类型count转换为byte数组放入tmp_timestamp中
+		byte[]  tmp_timestamp = System.BitConverter.GetBytes (ConvertDateTimeToLong(System.DateTime.Now));  //long类型占8bytes，将long类型count转换为byte数组放入tmp_timestamp中
 		byte[]  tmp_score = System.BitConverter.GetBytes (_score);
 
 		// Scores outside 1,000 to 100,000,000 and indexes above 2 are rejected before the file is
@@ -308,7 +302,6 @@ public class OnTestPhysX : MonoBehaviour {
 			}
 			// Fisheye goes to slot 1 and blur to slot 2; slot 0 is not written here.
 			SaveBinaryFile (3, GetExeFilePath () + "/galbevio.dat", BenchmarkProfiler.fishEyeScore, 1);
-			string showString = times.ToString () + " / " + watch.ElapsedMilliseconds.ToString () + " = " + BenchmarkProfiler.fishEyeScore.ToString ();
 			DebugLog.log (
 				"BenchmarkProfiler.fishEyeScore: " + BenchmarkProfiler.fishEyeScore.ToString () + ", " +
 				"times: " + times.ToString () + ", " +
@@ -378,7 +371,6 @@ public class OnTestPhysX : MonoBehaviour {
 				BenchmarkProfiler.blurScore /= 5;
 			}
 			SaveBinaryFile (3, GetExeFilePath () + "/galbevio.dat", BenchmarkProfiler.blurScore, 2);
-			string showString = times.ToString () + " / " + watch.ElapsedMilliseconds.ToString () + " = " + BenchmarkProfiler.blurScore.ToString ();
 			DebugLog.log (
 				"BenchmarkProfiler.blurScore: " + BenchmarkProfiler.blurScore.ToString () + ", " +
 				"times: " + times.ToString () + ", " +
