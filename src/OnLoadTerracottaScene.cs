@@ -18,8 +18,6 @@ public class OnLoadTerracottaScene : MonoBehaviour
 	{
 		progressBar = GameObject.Find ("Progress Bar").GetComponent<Image> ();
 
-		string sceneName = SceneManager.GetActiveScene ().name;
-
 		StartCoroutine (LoadScene ());
 	}
 	void OnApplicationPause(bool pauseStatus) {

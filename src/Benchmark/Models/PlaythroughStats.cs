@@ -75,7 +75,7 @@ namespace Benchmark.Models
                 if (CurrentElapsedMilliseconds - LastRollingElapsedMilliseconds > ROLLING_FPS_MS)
                 {
 					// Example: 75 frames over 1250 ms gives 75 / 1.25 = 60 FPS.
-					RollingFPS = (double)(FrameCount - LastRollingFrameCount) / ((CurrentElapsedMilliseconds - LastRollingElapsedMilliseconds) * 0.001);
+					RollingFPS = (FrameCount - LastRollingFrameCount) / ((CurrentElapsedMilliseconds - LastRollingElapsedMilliseconds) * 0.001);
 					LastRollingElapsedMilliseconds = CurrentElapsedMilliseconds;
 					LastRollingFrameCount = FrameCount;
                 }

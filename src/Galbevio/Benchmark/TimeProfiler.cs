@@ -39,9 +39,8 @@ namespace Galbevio.Benchmark
 
         public float GetElapsedTime()
         {
-            // Ticks are 100 ns, so dividing by 10,000 gives milliseconds; 166,667 ticks is about
-            // 16.7 ms.
-            return elapsedTime / 10000.0f;
+            // Ticks are 100 ns, so 166,667 ticks is about 16.7 ms.
+            return elapsedTime / TimeSpan.TicksPerMillisecond;
         }
 
         public int GetFrameCount()
@@ -51,7 +50,7 @@ namespace Galbevio.Benchmark
 
         public float GetRenderingTime()
         {
-            return renderingTime / 10000.0f;
+            return renderingTime / TimeSpan.TicksPerMillisecond;
         }
     }
 }
