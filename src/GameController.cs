@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.IO;
-using System.Text;
 using System.Reflection;
 using UnityEngine.AI;
 using Galbevio.Benchmark;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using System.Text;
 using System.Diagnostics;
 using Galbevio.Benchmark;
 using Galbevio.Benchmark.Image;
